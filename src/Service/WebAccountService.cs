@@ -238,8 +238,8 @@ public class WebAccountService
 			// Save the cookie file.
 			CookieService.WriteCookieFile(fileName, netcookie);
 			// The cookie file is written only after the update has run, so a database exception
-			// leaves the file untouched. The returned object's FileId is left as passed, even when
-			// a fresh name was stored.
+			// leaves the file untouched. The returned object carries the stored FileId.
+			webAccount.FileId = fileName;
 			return webAccount;
 		}
 

@@ -1,0 +1,25 @@
+using System;
+using System.Windows.Input;
+
+namespace OctoIsBusyApp;
+
+/// <summary>
+/// Command that hands Execute and CanExecute to delegates; a null canExecute always allows.
+/// </summary>
+public class RelayCommand : ICommand
+{
+    private readonly Action<object> _execute;
+    private readonly Func<object, bool> _canExecute;
+
+    public RelayCommand(Action<object> execute, Func<object, bool> canExecute)
+    {
+        _execute = execute;
+        _canExecute = canExecute;
+    }
+
+    public event EventHandler CanExecuteChanged;
+
+    public bool CanExecute(object parameter) => _canExecute == null || _canExecute(parameter);
+
+    public void Execute(object parameter) => _execute(parameter);
+}
