@@ -6,7 +6,7 @@ namespace OctoIsBusyApp.Core
     {
         public const string HOME_DEFAULT_URL = "http://home.example";
         public const string HOME_URL_PATTERN = HOME_DEFAULT_URL + "/*";
-        public const string SERVICE_URL = "https://service.example";
+        public static string SERVICE_URL = "https://service.example";
 
         public static string AppName = "OctoIsBusyApp";
         public static string AppDataDir = "";
