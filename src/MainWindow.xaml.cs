@@ -986,7 +986,7 @@ namespace OctoIsBusyApp
                     var accountTabs = new List<TabItem>();
                     foreach (var item in MainTabControl.Items)
                     {
-                        if (item is TabItem tab &&
+                        if (item is TabItem tab && tab != HomeTab &&
                             tab.Content is TabContentControl content &&
                             content.TabAccount != null &&
                             content.TabAccount.Id == account.Id)

@@ -10,7 +10,7 @@
     return {
         title: document.title.split(/[-_]/)[0],
         avatar: meta('og:image'),
-        userId: location.pathname.split('/')[3],
+        userId: location.pathname.split('/').filter(Boolean).pop(),
         follower: count(/粉丝\s*([\d.]+)\s*([万亿]?)/),
         videoCount: 0,
         articleCount: 0,
