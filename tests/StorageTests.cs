@@ -70,10 +70,11 @@ namespace OctoIsBusyApp.Tests
         [Fact]
         public void SavingByNameAndPlatformUpdatesTheStoredRow()
         {
-            WebAccountService.SaveAccount(new WebAccount { AccountName = "same", Platform = "bilibili.com", Memo = "one" }, TwoCookies());
-            WebAccountService.SaveAccount(new WebAccount { AccountName = "same", Platform = "bilibili.com", Memo = "two" }, new List<CookieItem>());
+            var first = WebAccountService.SaveAccount(new WebAccount { AccountName = "same", Platform = "bilibili.com", Memo = "one" }, TwoCookies());
+            var second = WebAccountService.SaveAccount(new WebAccount { AccountName = "same", Platform = "bilibili.com", Memo = "two" }, new List<CookieItem>());
             var rows = WebAccountService.ListAccount().Where(a => a.AccountName == "same").ToList();
             Assert.Single(rows);
+            Assert.Equal(first.Id, second.Id);
             Assert.Equal("two", rows[0].Memo);
             Assert.Equal("[]", rows[0].Cookies);
         }

@@ -15,7 +15,7 @@ namespace OctoIsBusyApp.Extractor
         /// Handle is 1 to 15 word characters; reserved paths like home or settings are excluded,
         /// and a query string is allowed.
         /// </summary>
-        public bool CanHandle(string url) => Regex.IsMatch(url, @"^https?://(?:www\.|mobile\.)?(?:x\.com|twitter\.com)/(?!home|search|explore|notifications|messages|settings)[a-zA-Z0-9_]{1,15}/?(\?.*)?$", RegexOptions.IgnoreCase);
+        public bool CanHandle(string url) => Regex.IsMatch(url, @"^https?://(?:www\.|mobile\.)?(?:x\.com|twitter\.com)/(?!(?:home|search|explore|notifications|messages|settings)\b)[a-zA-Z0-9_]{1,15}/?(\?.*)?$", RegexOptions.IgnoreCase);
 
         public string ScriptFileName => "x.com.js";
 

@@ -245,9 +245,9 @@ public class WebAccountService
 
 
 
-		// With no usable Id, the name and platform pair identifies the account. A COUNT above zero
+		// With no usable Id, the name and platform pair identifies the account. A matching row
 		// selects the update, otherwise an insert runs.
-		const string sqlCheck = "SELECT COUNT(*) FROM WebAccount WHERE AccountName = @AccountName AND Platform = @Platform";
+		const string sqlCheck = "SELECT MIN(Id) FROM WebAccount WHERE AccountName = @AccountName AND Platform = @Platform";
 		// Every row with this name and platform is updated, including duplicates. FileId is
 		// replaced by the fresh name each time, so the stored name stops pointing to any earlier
 		// file.
@@ -286,12 +286,13 @@ public class WebAccountService
 				checkCommand.Parameters.AddWithValue("@Platform", webAccount.Platform);
 				// The check and the write that follows are separate statements on one connection
 				// with no transaction around them.
-				var exists = Convert.ToInt32(checkCommand.ExecuteScalar()) > 0;
+				var existingId = checkCommand.ExecuteScalar();
+				var exists = existingId != null && existingId != DBNull.Value;
 
 				if (exists)
 				{
-					// In this path webAccount.Id is not filled in and keeps the value the caller
-					// passed.
+					// The returned object carries the Id of the stored row.
+					webAccount.Id = Convert.ToInt64(existingId);
 					using (var updateCommand = new SQLiteCommand(sqlUpdate, connection))
 					{
 						updateCommand.Parameters.AddWithValue("@AccountName", webAccount.AccountName);

@@ -98,7 +98,7 @@ public partial class AccountSelectWindow:Window
         else if (e.Key == Key.F12)
         {
             // F12 opens the browser developer tools for the embedded page.
-            this.webview.CoreWebView2.OpenDevToolsWindow();
+            this.webview.CoreWebView2?.OpenDevToolsWindow();
         }
     }
 }
