@@ -287,7 +287,7 @@ public class WebAccountService
 				// The check and the write that follows are separate statements on one connection
 				// with no transaction around them.
 				var existingId = checkCommand.ExecuteScalar();
-				var exists = existingId != null && existingId != DBNull.Value;
+				var exists = existingId != DBNull.Value;
 
 				if (exists)
 				{
