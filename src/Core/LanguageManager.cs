@@ -24,8 +24,7 @@ namespace OctoIsBusyApp.Core
         /// </summary>
         public static string LoadLanguageConfig()
         {
-            var lang = GetLanguageFromIni();
-            return lang;
+            return GetLanguageFromIni();
         }
 
         /// <summary>
@@ -132,7 +131,7 @@ namespace OctoIsBusyApp.Core
             string iniPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Settings.ini");
             if (!File.Exists(iniPath))
             {
-                return "zh-CN";
+                return AppConf.Lang;
             }
 
             const string targetSection = "General";
@@ -175,7 +174,7 @@ namespace OctoIsBusyApp.Core
             }
 
             // 找不到则返回默认语言
-            return "zh-CN";
+            return AppConf.Lang;
         }
     }
 }
