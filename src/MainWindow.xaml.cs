@@ -415,7 +415,7 @@ namespace OctoIsBusyApp
         
         private void AddTabButton_Click(object sender, RoutedEventArgs e)
         {
-            AddNewTab("http://home.example", WebAccount.GetRootAccount(), null);
+            AddNewTab(AppConf.HOME_DEFAULT_URL, WebAccount.GetRootAccount(), null);
         }
         /// <summary>
         /// 点击关闭按钮
@@ -826,7 +826,7 @@ namespace OctoIsBusyApp
             // Selects the home tab, then sends its own WebView to the user page.
             MainTabControl.SelectedIndex = 0;
 
-            HomeTabControl.webview1.CoreWebView2.Navigate("http://home.example/user");
+            HomeTabControl.webview1.CoreWebView2.Navigate(AppConf.HOME_DEFAULT_URL + "/user");
         }
         
         private void MainTabControl_OnSelectionChanged(object sender, SelectionChangedEventArgs e)
