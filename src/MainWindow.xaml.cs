@@ -34,13 +34,13 @@ namespace OctoIsBusyApp
 
         private const double TabMaxWidth = 180; // 标签项的最大宽度
         
-        // 新增关闭按钮显示阈值
+        // 关闭按钮显示阈值
         private const double CloseButtonHideThreshold = 30; // 当标签宽度小于此值时隐藏关闭按钮
 
-        // 新增全屏状态
+        // 全屏状态
         private bool _isFullScreen = false;
 
-        // 新增存储窗口原状态
+        // 存储窗口原状态
         private WindowState _previousWindowState;
         private ResizeMode _previousResizeMode;
 
@@ -91,7 +91,7 @@ namespace OctoIsBusyApp
 
         private int tabCounter = 1;
         
-        // 新增标签页选择历史记录
+        // 标签页选择历史记录
         private List<TabItem> _tabSelectionHistory = new List<TabItem>();
 
         public MainWindow()
@@ -99,10 +99,10 @@ namespace OctoIsBusyApp
             InitializeComponent();
             InitializeCommands();
             Loaded += OnLoaded;
-            SizeChanged += OnSizeChanged; // 新增事件绑定
+            SizeChanged += OnSizeChanged;
         }
 
-        // 新增全屏切换方法
+        // 全屏切换
         private void ToggleFullScreen()
         {
             // 操作 WindowTitleBarRow
@@ -583,7 +583,7 @@ namespace OctoIsBusyApp
         {
             if (!IsLoaded || MainTabControl.Items.Count == 0) return;
 
-            // ========== 新增主页按钮可见性设置 ==========
+            // 主页按钮可见性设置
             var homeButton = MainTabControl.Template.FindName("HomeTabButton", MainTabControl) as Button;
             if (homeButton != null)
             {
@@ -683,7 +683,7 @@ namespace OctoIsBusyApp
             }
         }
 
-        // 新增方法处理滚动条可见性
+        // 处理滚动条可见性
         private void UpdateScrollBarVisibility(ScrollViewer scrollViewer)
         {
             if (scrollViewer == null) return;
@@ -888,7 +888,7 @@ namespace OctoIsBusyApp
             MainTabControl.SelectedIndex=0;
         }
         
-        // 新增方法：获取当前打开的Tab绑定的账号
+        // 获取当前打开的Tab绑定的账号
         private List<WebAccount> GetOpenTabAccounts()
         {
             var accounts = new List<WebAccount>();

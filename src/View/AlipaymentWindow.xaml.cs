@@ -30,7 +30,7 @@ public partial class AlipaymentWindow : Window
     {
         try
         {
-            // 1. 指定并确保使用您项目的目录结构
+            // 支付会话使用会话目录下自己的文件夹
             string sessionDir = Path.Combine(UserSettingService.GetSessionDir(), "session_alipay");
             if (!Directory.Exists(sessionDir))
             {
