@@ -374,9 +374,8 @@ public class WebAccountService
 			{
 				updateCommand.Parameters.AddWithValue("@AccountName", accountName);
 				updateCommand.Parameters.AddWithValue("@Id", id);
-				// An UPDATE returns no result set, and the converted value is discarded. Nothing
-				// reports whether a row was changed.
-				Convert.ToInt32(updateCommand.ExecuteScalar());
+				// Nothing reports whether a row was changed.
+				updateCommand.ExecuteNonQuery();
 			}
 
 
