@@ -201,11 +201,11 @@ namespace OctoIsBusyApp
             {
             };
 
-            HomeTabControl.UpdateTabLogo += (string title) =>
+            HomeTabControl.UpdateTabLogo += (string logo) =>
             {
             };
 
-            HomeTabControl.UpdateTabAccountName += (string title) =>
+            HomeTabControl.UpdateTabAccountName += (string accountName) =>
             {
             };
 
@@ -672,13 +672,11 @@ namespace OctoIsBusyApp
         private void ApplyTabWidths(double width, ScrollViewer scrollViewer)
         {
             // 遍历可视化标签
-            int visibleTabs = 0;
             foreach (var item in MainTabControl.Items)
             {
                 if (MainTabControl.ItemContainerGenerator.ContainerFromItem(item) is TabItem tab)
                 {
                     tab.Width = width;
-                    visibleTabs++;
                 }
             }
         }
